@@ -5,7 +5,7 @@ namespace XLLDistributions
     using System.Collections.Generic;
     using System.Linq;
     using System.Linq.Expressions;
-    using AM_Distributions;
+    using AM.Distributions;
     using ExcelDna.Integration;
 
     public partial class XLLDistributions

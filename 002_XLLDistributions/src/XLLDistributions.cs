@@ -1,21 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
 using ExcelDna.Integration;
-using AM.GOF;
-using AM.RandomGenerator;
-using AM.Copula;
-using AM.Statistic;
 using System.Collections.Generic;
-using AM.RiskMeasure;
-using AM.BlackBox;
 using System.Linq;
-using AM.RandomGenerator.RandomDistribution;
 using System.Text.RegularExpressions;
-using AM.RandomGenerator.RandomDistribution.Continuous;
-using AM.File;
-using AM.Worksheet;
-using AM.Display;
-using AM.Optimization.ProfitSharing;
 
 namespace XLLDistributions
 {
