@@ -238,7 +238,7 @@ namespace XLLDistributions
             // is cleared, but nothing is stored.
             if (range.GetLength(0) == 0 || range.GetLength(1) == 0)
             {
-                SetSize(caller, Math.Max(range.GetLength(0), 1), Math.Max(range.GetLength(1), 1), shrinkColumns: shrinkColumns);
+                SetSize(caller, Math.Max(range.GetLength(0), 1), Math.Max(range.GetLength(1), 1), isSetSizeOnRange: true, shrinkColumns: shrinkColumns);
                 return "";
             }
 
@@ -264,7 +264,7 @@ namespace XLLDistributions
 
             // Resizing depends on the caller reference. shrinkColumns is passed through to SetSize
             // unchanged.
-            SetSize(caller, range.GetLength(0), range.GetLength(1), shrinkColumns: shrinkColumns);
+            SetSize(caller, range.GetLength(0), range.GetLength(1), isSetSizeOnRange: true, shrinkColumns: shrinkColumns);
 
             // The anchor cell shows the first element; the rest are read through MM_GETRANGE
             // relative to this cell.
