@@ -426,7 +426,7 @@ namespace AM.Distributions
 			// The positive stable frailty is drawn through MathNet's own static random source, not
 			// rng, so a seeded rng does not reproduce it.
 			double X = MathNet.Numerics.Distributions.Stable.Sample(1 / theta, 1
-			                                                        , Math.Pow(Math.Cos(Math.PI / (2 * theta)), 2)
+			                                                        , Math.Pow(Math.Cos(Math.PI / (2 * theta)), theta)
 			                                                        , 0);
 
 			for (int i = 0; i <= theCopulaMatrix.GetUpperBound(0); i++)

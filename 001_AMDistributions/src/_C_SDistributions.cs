@@ -428,7 +428,7 @@ namespace AM.Distributions
                 case "PARETO":
                     return Pareto.PDF(param1, param2, x);
                 case "GAMMA":
-                    return Gamma.PDF(param1, param2, x);
+                    return Gamma.PDF(param1, 1 / param2, x);
                 case "PERT":
                     return PERTPDF(param1, param2, param3, x);
                 case "POISSON":
@@ -497,7 +497,7 @@ namespace AM.Distributions
                 case "PARETO":
                     return Pareto.CDF(param1, param2, x);
                 case "GAMMA":
-                    return Gamma.CDF(param1, param2, x);
+                    return Gamma.CDF(param1, 1 / param2, x);
                 case "PERT":
                     return PERTCDF(param1, param2, param3, x);
                 case "POISSON":
@@ -1103,7 +1103,7 @@ namespace AM.Distributions
                     {
                         throw new ArgumentException("The degree of freedom should be greater then 0");
                     }
-                    return Math.Pow(stdDev, 2) * ((param3 - 2) / param3);
+                    return stdDev * Math.Sqrt((param3 - 2) / param3);
                 case "TRIANGULAR":
                     double p_param1 = GETPARAM1(distribution, mean, stdDev, param3);
                     return 3 * mean - p_param1 - param3;
@@ -1194,7 +1194,7 @@ namespace AM.Distributions
                     if (param_numb == 1)
                         return "alpha: distribution shape";
                     else if (param_numb == 2)
-                        return "beta: distribution rate";
+                        return "beta: distribution scale";
                     return "";
                 case "LAPLACE":
                     if (param_numb == 1)
@@ -1266,9 +1266,9 @@ namespace AM.Distributions
                     return "";
                 case "WEIBULL":
                     if (param_numb == 1)
-                        return "lambda: distribution scale";
-                    else if (param_numb == 2)
                         return "k: distribution shape";
+                    else if (param_numb == 2)
+                        return "lambda: distribution scale";
                     return "";
                 default:
                     throw new ArgumentException(Error_DistNotFound);
@@ -1417,7 +1417,7 @@ namespace AM.Distributions
                     {
                         throw new ArgumentException("alpha and beta should be greater than 0");
                     }
-                    return param1 / param2;
+                    return param1 * param2;
                 case "GEOMETRIC":
                     if (param1 <= 0 || param1 >= 1)
                     {
@@ -1507,7 +1507,7 @@ namespace AM.Distributions
                     {
                         throw new ArgumentException("v should be greater than 1");
                     }
-                    return 0;
+                    return param1;
                 case "TRIANGULAR":
                     if (param2 <= param1)
                     {
@@ -1523,7 +1523,7 @@ namespace AM.Distributions
                     {
                         throw new ArgumentException("lambda and k should be greater than 0");
                     }
-                    return param1 * SpecialFunctions.Gamma(1 + 1 / param2);
+                    return param2 * SpecialFunctions.Gamma(1 + 1 / param1);
                 default:
                     throw new ArgumentException(Error_DistNotFound);
             }
@@ -1601,13 +1601,13 @@ namespace AM.Distributions
                     {
                         throw new ArgumentException("d2 should be greater than 2");
                     }
-                    return Math.Sqrt((2 * Math.Pow(param2, 2) * (param1 + param2 + 1)) / (param1 * Math.Pow(param2 - 2, 2) * (param2 - 4)));
+                    return Math.Sqrt((2 * Math.Pow(param2, 2) * (param1 + param2 - 2)) / (param1 * Math.Pow(param2 - 2, 2) * (param2 - 4)));
                 case "GAMMA":
                     if (param1 <= 0 || param2 <= 0)
                     {
                         throw new ArgumentException("alpha and beta should be greater than 0");
                     }
-                    return Math.Sqrt(param1 / Math.Pow(param2, 2));
+                    return Math.Sqrt(param1) * param2;
                 case "GEOMETRIC":
                     if (param1 <= 0 || param1 >= 1)
                     {
@@ -1698,7 +1698,7 @@ namespace AM.Distributions
                     {
                         throw new ArgumentException("v should be greater than 2");
                     }
-                    return Math.Sqrt(param3 / (param3 - 2));
+                    return param2 * Math.Sqrt(param3 / (param3 - 2));
                 case "TRIANGULAR":
                     if (param2 <= param1)
                     {
@@ -1716,7 +1716,7 @@ namespace AM.Distributions
                     {
                         throw new ArgumentException("lambda and k should be greater than 0");
                     }
-                    return Math.Sqrt(Math.Pow(param1, 2) * (SpecialFunctions.Gamma(1 + 2 / param2) - Math.Pow(SpecialFunctions.Gamma(1 + 1 / param2), 2)));
+                    return Math.Sqrt(Math.Pow(param2, 2) * (SpecialFunctions.Gamma(1 + 2 / param1) - Math.Pow(SpecialFunctions.Gamma(1 + 1 / param1), 2)));
                 default:
                     throw new ArgumentException(Error_DistNotFound);
             }
@@ -1845,10 +1845,9 @@ namespace AM.Distributions
             //calculations of chi-squared test
             for (int i = 0; i < frequncies.Length; i++)
             {
-                // Each term is (observed share - 1/15)^2 * 15, which equals (O - E)^2 / E divided
-                // by the sample size. An empty sample divides 0 by 0, so every term and the result
-                // become NaN.
-                chi2_result += Math.Pow(frequncies[i] / sample.Length - 1.0 / (intervalsNumb - 1), 2) * (intervalsNumb - 1);
+                // Each term is (observed share - 1/15)^2 * 15 * n, which equals (O - E)^2 / E. An
+                // empty sample divides 0 by 0, so every term and the result become NaN.
+                chi2_result += Math.Pow(frequncies[i] / sample.Length - 1.0 / (intervalsNumb - 1), 2) * (intervalsNumb - 1) * sample.Length;
             }
 
             //Number of intervals - number of parameters of distribution - 1
