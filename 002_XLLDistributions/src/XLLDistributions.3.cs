@@ -271,7 +271,7 @@ namespace XLLDistributions
 					}
 					var originalKeyValue = new OriginalKeyValues() {
 						GroupKeys = keysArray,
-						AccumCounter = 0,
+						AccumCounter = new int[values.GetLength(1)],
 						NumberValues = new double[values.GetLength(1)]
 					};
 					output.Add(key, originalKeyValue);
@@ -285,20 +285,19 @@ namespace XLLDistributions
 					if (val is double)
 					{
 						var elem = output[key];
-						// AccumCounter is shared by the whole group and goes up once for every
-						// numeric cell, in any value column. For example, 2 rows with 2 numeric
-						// value columns give a counter of 4. AVG divides by this counter, and
-						// MIN/MAX use it to spot the first numeric cell.
-						elem.AccumCounter++;
+						// AccumCounter counts the numeric cells of each value column in the
+						// group. AVG divides by it, and MIN/MAX use it to spot the column's first
+						// numeric cell.
+						elem.AccumCounter[j]++;
 						if (type == "MIN")
 						{
-							if (elem.AccumCounter == 1)
+							if (elem.AccumCounter[j] == 1)
 								elem.NumberValues[j] = (double)val;
 							else
 								elem.NumberValues[j] = Math.Min((double)val, elem.NumberValues[j]);
 						} else if (type == "MAX")
 						{
-							if (elem.AccumCounter == 1)
+							if (elem.AccumCounter[j] == 1)
 								elem.NumberValues[j] = (double)val;
 							else
 								elem.NumberValues[j] = Math.Max((double)val, elem.NumberValues[j]);
@@ -358,14 +357,14 @@ namespace XLLDistributions
 				foreach(var key in elem.Value.GroupKeys)
 					outputRes[count,counter++] = key;
 				
-				foreach(var val in elem.Value.NumberValues)
+				for (int j = 0; j < elem.Value.NumberValues.Length; j++)
 				{
-					var value = val;
+					var value = elem.Value.NumberValues[j];
 					// AVG is applied only here, after all the summing, by dividing each slot by
-					// the group's counter. The zero check stops a division by zero for a group
-					// that had no numeric cells, and such a group keeps its sum of 0.
-					if (type == "AVG" && elem.Value.AccumCounter != 0)
-						value = val / elem.Value.AccumCounter;
+					// its column's counter. The zero check stops a division by zero for a column
+					// that had no numeric cells, and such a column keeps its sum of 0.
+					if (type == "AVG" && elem.Value.AccumCounter[j] != 0)
+						value = value / elem.Value.AccumCounter[j];
 					outputRes[count,counter++] = value;
 				}
 				

@@ -508,9 +508,9 @@ namespace XLLDistributions
             }
             else if (range.GetUpperBound(0) == 0 && range.GetUpperBound(1) == 0)
             {
-                // A single cell is read as a loop size. Text or 0 cannot give a count, and an
-                // empty cell reaches here as 0.
-                if (range[0, 0] is string || (range[0, 0] is double && (double)range[0, 0] == 0))
+                // A single cell is read as a loop size. Text, an empty cell (ExcelEmpty) or 0
+                // cannot give a count.
+                if (range[0, 0] is string || range[0, 0] is ExcelEmpty || (range[0, 0] is double && (double)range[0, 0] == 0))
                 {
                     return "Reference cell can't be string, empty cell or zero";
                 }
@@ -576,7 +576,7 @@ namespace XLLDistributions
             {
                 // As in MM_LOOP, but the size comes from the per-instance range; maxSizeRange is
                 // not read here.
-                if (instanceSizeRange[0, 0] is string || (instanceSizeRange[0, 0] is double && (double)instanceSizeRange[0, 0] == 0))
+                if (instanceSizeRange[0, 0] is string || instanceSizeRange[0, 0] is ExcelEmpty || (instanceSizeRange[0, 0] is double && (double)instanceSizeRange[0, 0] == 0))
                 {
                     return "Reference cell can't be string, empty cell or zero";
                 }

@@ -514,6 +514,12 @@ namespace XLLDistributions
             double interpol = 0.0
         )
         {
+            // A missing double argument arrives as 0, so 0 is treated as "not given" and mapped to
+            // the default of 1.
+            if (coeff == 0)
+                coeff = 1;
+            if (ceil == 0)
+                ceil = 1;
             return _C_SActuarial.MM_LifeExp(qxGrid, coeff, ceil, interpol);
         }
 
@@ -572,7 +578,7 @@ namespace XLLDistributions
         internal class OriginalKeyValues
         {
             public IList<object> GroupKeys { get; set; }
-            public int AccumCounter { get; set; }
+            public int[] AccumCounter { get; set; }
             public double[] NumberValues { get; set; }
         }
 
