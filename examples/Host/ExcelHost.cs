@@ -26,6 +26,9 @@ namespace Host
             .Where(method => method.GetCustomAttribute<ExcelFunctionAttribute>() != null)
             .ToDictionary(method => method.Name, StringComparer.OrdinalIgnoreCase);
 
+        // The formula text of each formula cell of the loaded file.
+        private static readonly Dictionary<(int Row, int Column), string> Formulas = new Dictionary<(int Row, int Column), string>();
+
         public static int Main(string[] args)
         {
             if (args.Length != 1)
@@ -43,8 +46,6 @@ namespace Host
                 Console.WriteLine("{0} {1}{2}", Address(cell.Key), Format(cell.Value.Value), cell.Value.Formula == null ? "" : "  " + cell.Value.Formula);
             return 0;
         }
-
-        private static readonly Dictionary<(int Row, int Column), string> Formulas = new Dictionary<(int Row, int Column), string>();
 
         /// <summary>
         /// Empties the sheet and loads the lines of a sheet file; returns the formula cells.
@@ -71,7 +72,8 @@ namespace Host
 
         /// <summary>
         /// Calculates every formula cell in row-major order, runs the queued macros, then the
-        /// cells they wrote formulas into, while anything is written. Returns each cell's result.
+        /// cells they wrote formulas into, while anything is written. Returns each cell's first
+        /// result, that of the formula it had before any macro wrote over it.
         /// </summary>
         public static Dictionary<(int Row, int Column), object> Calculate()
         {
@@ -84,7 +86,7 @@ namespace Host
                     if (Worksheet.Cells.TryGetValue(position, out Cell cell) && cell.Formula != null)
                     {
                         object result = Evaluate(cell.Formula, new ExcelReference(position.Row, position.Row, position.Column, position.Column, Worksheet.SheetId));
-                        results[position] = result;
+                        results.TryAdd(position, result);
                         cell.Value = CellValue(result);
                     }
                 }
