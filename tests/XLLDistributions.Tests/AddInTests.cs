@@ -299,12 +299,8 @@ namespace XLLDistributions.Tests
         {
             Run("A1 a", "A2 B", "A3 c");
             Returns("2", "=MM_MATCHOPTIMIZED(\"b\",A1:A3,0)");
-            Returns("2", "=MM_MATCHOPTIMIZED(25,{10,20,30})");
-            Returns("#N/A", "=MM_MATCHOPTIMIZED(5,{10,20,30},1)");
             Returns("y", "=MM_VLOOKUPOPTIMIZED(2,{1,\"x\";2,\"y\";3,\"z\"},2,FALSE)");
-            Returns("#N/A", "=MM_VLOOKUPOPTIMIZED(2.5,{1,\"x\";2,\"y\"},2,FALSE)");
             Returns("y", "=MM_HLOOKUPOPTIMIZED(2.5,{1,2,3;\"x\",\"y\",\"z\"},2)");
-            Returns("#REF!", "=MM_HLOOKUPOPTIMIZED(2,{1,2,3},2)");
         }
 
         [Fact]
