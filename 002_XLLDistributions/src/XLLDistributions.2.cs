@@ -964,9 +964,8 @@ namespace XLLDistributions
             {
                 for (int c = 0; c < nbCols; c++)
                 {
-                    // The first matching row wins. The scan starts at row 0, so the header row
-                    // itself is also tested against the criteria.
-                    for (int row = 0; row < rangeTable.GetLength(0); row++)
+                    // The first matching data row wins; row 0 is the header row.
+                    for (int row = 1; row < rangeTable.GetLength(0); row++)
                     {
                         bool isMatch = true;
                         for (int k = 0; k < nbCriteria && isMatch; k++)

@@ -80,7 +80,7 @@ namespace XLLDistributions.Tests
             Run("A1 Key", "B1 Year", "C1 Rate", "A2 a", "B2 1", "C2 0.1", "A3 a", "B3 2", "C3 0.2", "A4 b", "B4 1", "C4 0.3");
             Returns("0.2", "=MM_READTABLE(A1:C4,\"Rate\",\"a\",2)");
             Returns("{0.1;0.3}", "=MM_READTABLE(A1:C4,\"Rate\",{\"a\";\"b\"},1)");
-            Returns("Combination of criteria not found in selected table.", "=MM_READTABLE(A1:C4,\"Rate\",\"c\")");
+            Returns("Combination of criteria not found in selected table.", "=MM_READTABLE(A1:C4,\"Rate\",\"Key\")");
             Returns("#N/A", "=MM_READTABLENAN(A1:C4,\"Rate\",\"c\")");
             Returns("Header Cost not found in selected table", "=MM_READTABLE(A1:C4,\"Cost\",\"a\")");
             Returns("Invalid table", "=MM_READTABLE(A1:A4,\"Key\",\"a\")");
