@@ -904,6 +904,10 @@ namespace XLLDistributions
                 return "Invalid key range: should be one column or one row.";
             }
 
+            // Empty output ranges are left out, both of the output size and of the source ranges
+            // that the output positions index.
+            ranges = ranges.Where(range => !IsEmptyRange(range as object[,])).ToArray();
+
             // For a column key, each kept key row yields one output row built from all the columns
             // of every non-empty range, laid side by side. For a row key the roles of rows and
             // columns swap.
@@ -1030,9 +1034,6 @@ namespace XLLDistributions
                         // = 2, range 1 and column 1.
                         if (isRow)
                         {
-                            // Empty ranges are not skipped here, although they were left out of
-                            // the total above. An empty range among the outputs shifts which range
-                            // is indexed.
                             while (j - tmp > (ranges[iSpecificRange] as object[,]).GetUpperBound(1))
                             {
                                 tmp += (ranges[iSpecificRange] as object[,]).GetUpperBound(1) + 1;

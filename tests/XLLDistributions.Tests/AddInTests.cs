@@ -99,7 +99,7 @@ namespace XLLDistributions.Tests
         [Fact]
         public void KeyFiltersKeepChosenOrFirstRows()
         {
-            Run("A1 =MM_FILTER({1;0;1},{\"a\";\"b\";\"c\"},{1;2;3})", "A5 =MM_FILTERDIM({1,0,1},{\"a\",\"b\",\"c\"})",
+            Run("A1 =MM_FILTER({1;0;1},{\"a\";\"b\";\"c\"},,{1;2;3})", "A5 =MM_FILTERDIM({1,0,1},{\"a\",\"b\",\"c\"})",
                 "A8 =MM_REMOVEDUPLICATES({\"x\";\"y\";\"x\"},{1;2;3})");
             Assert.Equal("{a,1;c,3}", Shows("A1:B2"));
             Assert.Equal("{a,c}", Shows("A5:B5"));
