@@ -462,8 +462,6 @@ namespace XLLDistributions
                 double operand_converted;
                 double.TryParse(operand, out operand_converted);
 
-                // A string value never contributes, even if it matches the criterion, because only
-                // the double branch sets the result.
                 if (value.GetType() == typeof(Double) &&
                     _operations[_operators.IndexOf(token)]((double)value, operand_converted))
                 {
@@ -480,9 +478,17 @@ namespace XLLDistributions
                         counter = (double)value;
                     }
                 }
+                // A string value that matches the criterion gives the single supplied sum value;
+                // with no sum value it gives 0, since only numbers are summed.
+                else if (value.GetType() == typeof(String) &&
+                         _operationsString[_operators.IndexOf(token)](value.ToString(), operand) &&
+                         sum_value.GetType() != typeof(ExcelMissing) && !(sum_value is IEnumerable))
+                {
+                    counter = Convert.ToDouble(sum_value);
+                }
             }
 
-            // Zero when the value is null, not a double, or fails the criterion.
+            // Zero when the value is null, neither a double nor a string, or fails the criterion.
             return counter;
         }
 

@@ -203,7 +203,9 @@ namespace XLLDistributions.Tests
             Returns("1", "=MM_COUNTIFS(5,\">=5\",\"x\",\"x\",,\"<0\")");
             Returns("2", "=MM_SUMIF(5,\">3\",2)");
             Returns("5", "=MM_SUMIF(5,\">3\")");
-            Returns("0", "=MM_SUMIF(\"x\",\"x\",2)");
+            Returns("2", "=MM_SUMIF(\"x\",\"x\",2)");
+            Returns("0", "=MM_SUMIF(\"x\",\"x\")");
+            Returns("0", "=MM_SUMIF(\"x\",\"y\",2)");
             Returns("7", "=MM_SUMIFS(7,5,\">3\",\"x\",\"=x\")");
             Returns("0", "=MM_SUMIFS(7,5,\"<3\")");
         }
