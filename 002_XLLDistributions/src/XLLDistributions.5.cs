@@ -179,16 +179,15 @@ namespace XLLDistributions
             {
                 var condition = conditions[i];
                 var cell = cells[i];
-                // Conditions are read in order, and the first one that is not a bool ends the
-                // search with #VALUE!, even when a later pair would be TRUE. An omitted condition
-                // arrives as ExcelMissing, which is not a bool, so #N/A is reached only when all
-                // twelve conditions are FALSE.
+                // Conditions are read in order, and the first given one that is not a bool ends
+                // the search with #VALUE!, even when a later pair would be TRUE. An omitted
+                // condition arrives as ExcelMissing and is passed over.
                 if (condition is bool castedCondition)
                 {
                     if (castedCondition)
                         return cell is ExcelMissing ? ifsErrorMissingResultValue : cell;
                 }
-                else
+                else if (!(condition is ExcelMissing))
                     return ExcelError.ExcelErrorValue;
             }
             return ExcelError.ExcelErrorNA;

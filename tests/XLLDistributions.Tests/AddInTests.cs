@@ -291,8 +291,8 @@ namespace XLLDistributions.Tests
         public void IfsReturnsTheFirstTrueCondition()
         {
             Returns("2", "=IFS(FALSE,1,TRUE,2,TRUE,3)");
-            Returns("#N/A", "=IFS(" + string.Join(",", Enumerable.Repeat("FALSE,1", 12)) + ")");
-            Returns("#VALUE!", "=IFS(FALSE,1)");
+            Returns("#N/A", "=IFS(FALSE,1)");
+            Returns("#VALUE!", "=IFS(\"x\",1,TRUE,2)");
             Returns("You've entered too few arguments for this function", "=IFS(TRUE,)");
         }
 
