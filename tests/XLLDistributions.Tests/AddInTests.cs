@@ -80,6 +80,7 @@ namespace XLLDistributions.Tests
             Run("A1 Key", "B1 Year", "C1 Rate", "A2 a", "B2 1", "C2 0.1", "A3 a", "B3 2", "C3 0.2", "A4 b", "B4 1", "C4 0.3");
             Returns("0.2", "=MM_READTABLE(A1:C4,\"Rate\",\"a\",2)");
             Returns("{0.1;0.3}", "=MM_READTABLE(A1:C4,\"Rate\",{\"a\";\"b\"},1)");
+            Returns("Combination of criteria not found in selected table.", "=MM_READTABLE(A1:C4,\"Rate\",\"c\")");
             Returns("Combination of criteria not found in selected table.", "=MM_READTABLE(A1:C4,\"Rate\",\"Key\")");
             Returns("#N/A", "=MM_READTABLENAN(A1:C4,\"Rate\",\"c\")");
             Returns("Header Cost not found in selected table", "=MM_READTABLE(A1:C4,\"Cost\",\"a\")");
@@ -99,9 +100,10 @@ namespace XLLDistributions.Tests
         [Fact]
         public void KeyFiltersKeepChosenOrFirstRows()
         {
-            Run("A1 =MM_FILTER({1;0;1},{\"a\";\"b\";\"c\"},,{1;2;3})", "A5 =MM_FILTERDIM({1,0,1},{\"a\",\"b\",\"c\"})",
-                "A8 =MM_REMOVEDUPLICATES({\"x\";\"y\";\"x\"},{1;2;3})");
+            Run("A1 =MM_FILTER({1;0;1},{\"a\";\"b\";\"c\"},{1;2;3})", "A5 =MM_FILTERDIM({1,0,1},{\"a\",\"b\",\"c\"})",
+                "A8 =MM_REMOVEDUPLICATES({\"x\";\"y\";\"x\"},{1;2;3})", "A12 =MM_FILTER({1;0;1},{\"a\";\"b\";\"c\"},,{1;2;3})");
             Assert.Equal("{a,1;c,3}", Shows("A1:B2"));
+            Assert.Equal("{a,1;c,3}", Shows("A12:B13"));
             Assert.Equal("{a,c}", Shows("A5:B5"));
             Assert.Equal("{1;2}", Shows("A8:A9"));
             Returns("Invalid key range: should be one column or one row.", "=MM_FILTER({1,0;0,1},{1;2})");
@@ -291,6 +293,7 @@ namespace XLLDistributions.Tests
         public void IfsReturnsTheFirstTrueCondition()
         {
             Returns("2", "=IFS(FALSE,1,TRUE,2,TRUE,3)");
+            Returns("#N/A", "=IFS(" + string.Join(",", Enumerable.Repeat("FALSE,1", 12)) + ")");
             Returns("#N/A", "=IFS(FALSE,1)");
             Returns("#VALUE!", "=IFS(\"x\",1,TRUE,2)");
             Returns("You've entered too few arguments for this function", "=IFS(TRUE,)");
