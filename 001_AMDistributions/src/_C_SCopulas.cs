@@ -246,12 +246,15 @@ namespace AM.Distributions
 			double[,] copulaMatrix;
 			double[,] resultMatrix;
 
-			// A pinned generator fills every component with the pinned value and ignores the
-			// copula choice and its parameters.
-			if (rng.GetSeed() >= 0 && rng.GetSeed() <= 1)
+			// A pinned generator (seedInit in [0,1]) fills every component with its pinned draw,
+			// kept inside (0,1), and ignores the copula choice and its parameters. GetSeed alone
+			// cannot tell it: an unpinned generator seeded with 1.5 also reports 1.
+			double seedInit = rng is XORShift4096Random xorShift ? xorShift.CurrSeeds.seedInit
+			                : rng is XoShiro256Random xoShiro ? xoShiro.CurrSeeds.seedInit : rng.GetSeed();
+			if (seedInit >= 0 && seedInit <= 1)
 			{
 				copulaMatrix = new double[size, 1];
-				for (int i = 0; i < size; i++) copulaMatrix[i, 0] = rng.GetSeed();
+				for (int i = 0; i < size; i++) copulaMatrix[i, 0] = rng.NextDouble();
 			}
 			else
 			{

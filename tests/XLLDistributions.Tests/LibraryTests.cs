@@ -183,6 +183,8 @@ namespace XLLDistributions.Tests
         public void CopulaRulesAndErrors()
         {
             Assert.All(_C_SCopulas.GenerateCopula(new XoShiro256Random(0.3), "Clayton", 2, null, 2).Cast<double>(), value => Assert.Equal(0.3, value));
+            Assert.All(_C_SCopulas.GenerateCopula(new XoShiro256Random(0), "Clayton", 2, null, 2).Cast<double>(), value => Assert.Equal(1e-16, value));
+            Assert.Equal(3, _C_SCopulas.GenerateCopula(new XORShift4096Random(1.5), "Independent", 3, null).Cast<double>().Distinct().Count());
             Assert.Throws<ArgumentException>(() => _C_SCopulas.GenerateCopula(new XoShiro256Random(42), "Nope", 3, null));
             Assert.Throws<ArgumentException>(() => _C_SCopulas.GenerateClaytonCopula(new XoShiro256Random(42), 3, 0));
             Assert.Throws<ArgumentException>(() => _C_SCopulas.GenerateFrankCopula(new XoShiro256Random(42), 3, 11));
