@@ -1850,8 +1850,8 @@ namespace AM.Distributions
                 chi2_result += Math.Pow(frequncies[i] / sample.Length - 1.0 / (intervalsNumb - 1), 2) * (intervalsNumb - 1) * sample.Length;
             }
 
-            //Number of intervals - number of parameters of distribution - 1
-            k_freedom = intervalsNumb - GETPARAMNUMBER(distribution) - 1;
+            //Number of cells (15, between the 16 cut points) - number of parameters of distribution - 1
+            k_freedom = frequncies.Length - GETPARAMNUMBER(distribution) - 1;
             // The result is the upper-tail probability of the statistic. Small values mean the
             // sample fits the distribution poorly.
             prob = 1 - CDF("chisquared", chi2_result, k_freedom);

@@ -149,6 +149,10 @@ namespace XLLDistributions.Tests
             Assert.True(_C_SDistributions.ChiSquareTest(sample, "ContinuousUniform", -1, 1) < 1e-6);
             Assert.True(_C_SDistributions.MM_DISTRIBUTIONFIT(sample, "Normal", 3, 1, 0) < 1e-6);
             Assert.Equal(_C_SDistributions.ChiSquareTest(sample, "Normal", 0, 1), _C_SDistributions.MM_DISTRIBUTIONFIT_MS(sample, "Normal", 0, 1, 0));
+            // One value in each of the 15 cells but the second, whose value sits in the first:
+            // the statistic is 2, on 15 - 2 - 1 degrees of freedom.
+            double[] shifted = Enumerable.Range(0, 15).Select(i => _C_SDistributions.INVCDF("Normal", (i == 1 ? 0.5 : i + 0.5) / 15, 0, 1)).ToArray();
+            Assert.Equal(1 - MathNet.Numerics.Distributions.ChiSquared.CDF(12, 2), _C_SDistributions.ChiSquareTest(shifted, "Normal", 0, 1), 12);
         }
 
         private static readonly double[,] Correlation = { { 1, 0.5, 0.2 }, { 0.5, 1, 0.3 }, { 0.2, 0.3, 1 } };
