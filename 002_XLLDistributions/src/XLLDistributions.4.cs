@@ -728,8 +728,9 @@ namespace XLLDistributions
                 {
                     for (int j = 0; j <= oArray.GetUpperBound(1); ++j)
                     {
-                        // Text cells are skipped, so labels inside the range do not break the sum.
-                        if (!(oArray[i, j] is string))
+                        // Text and empty cells are skipped, so labels and gaps inside the range do
+                        // not break the sum.
+                        if (!(oArray[i, j] is string) && !(oArray[i, j] is ExcelEmpty))
                         {
                             sum += Convert.ToDouble(oArray[i, j]);
                         }

@@ -282,6 +282,8 @@ namespace XLLDistributions.Tests
         public void ResultAndRiskMeasureForOneRun()
         {
             Returns("4", "=MM_RESULT({1,\"x\",3})");
+            Run("A1 1", "A3 3");
+            Returns("4", "=MM_RESULT(A1:A3)");
             Returns("7", "=MM_RESULT(7)");
             Returns("1", "=MM_RM(4,\"RuinProb\",5)");
             Returns("0", "=MM_RM(5,\"ruinprob\",5)");
