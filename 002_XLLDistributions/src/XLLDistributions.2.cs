@@ -606,10 +606,10 @@ namespace XLLDistributions
                 if (i >= nbRows)
                 {
                     
-                    // The cleared block spans columns c through c+nbCols+df, which is nbCols+df+1
-                    // columns, matching the width of the empty array.
-                    target = new ExcelReference(r + nbRows, r + i, c, c + nbCols + df, sheet);
-                    object[,] emptyArray = new object[i - nbRows + 1, nbCols + 1 + df];
+                    // The cleared block spans the nbCols+df scanned columns, c through
+                    // c+nbCols+df-1, matching the width of the empty array.
+                    target = new ExcelReference(r + nbRows, r + i, c, c + nbCols + df - 1, sheet);
+                    object[,] emptyArray = new object[i - nbRows + 1, nbCols + df];
                     target.SetValue(emptyArray);
 
                 }

@@ -167,11 +167,12 @@ namespace XLLDistributions.Tests
         [Fact]
         public void SpillClearsWhatIsLeftPastItsGrid()
         {
-            Run("A1 =MM_RANGE({1;2})", "B1 9", "B2 9", "A3 7", "A5 5");
+            Run("A1 =MM_RANGE({1;2})", "B1 9", "B2 9", "A3 7", "C3 8", "A5 5");
             Assert.Equal("{1;2}", Shows("A1:A2"));
             Assert.Equal("{;}", Shows("B1:B2"));
             Assert.Equal("", Shows("A3"));
             Assert.Equal("5", Shows("A5"));
+            Assert.Equal("8", Shows("C3"));
         }
 
         [Fact]
