@@ -197,9 +197,10 @@ namespace XLLDistributions
                 return false;
             else
             {
-                // Any two Excel errors count as equal, whatever their error codes.
-                if (obj1 is ExcelError)
-                    return (obj2 is ExcelError);
+                // Any two Excel errors count as equal, whatever their error codes, and an error
+                // never equals a number.
+                if (obj1 is ExcelError || obj2 is ExcelError)
+                    return (obj1 is ExcelError) && (obj2 is ExcelError);
                 double val1 = 0;
                 if (!(obj1 is ExcelMissing) && !(obj1 is ExcelEmpty))
                 {
