@@ -201,9 +201,8 @@ namespace XLLDistributions
                 output2 = Transpose(output2);
             }
 
-            // Scratch buffer for the widest possible result. Each emitted row advances either i1
-            // or i2 by one, so no more than rows1 + rows2 lines can be written. For example, keys
-            // of 3 and 4 rows give at most 7 lines, trimmed later to lineAdded.
+            // Scratch buffer for the result, trimmed later to lineAdded. It starts at rows1 + rows2
+            // lines, and doubles when duplicate keys on both sides pair into more lines.
             object[,] completeOutput = new object[key1.GetUpperBound(0) + key2.GetUpperBound(0) + 2, output1.GetUpperBound(1) + output2.GetUpperBound(1) + 2];
 
             bool area = AreTheSameDataType(key1);
@@ -227,11 +226,21 @@ namespace XLLDistributions
             int lineAdded = 0;
             int i1 = 0;
             int i2 = 0;
+            // Where the run of matching keys of the other side starts for the current driving row.
+            int start1 = 0;
+            int start2 = 0;
 
             bool haveBeenChanged = true;
 
             while (i1 < keys1.Length || i2 < keys2.Length)
             {
+                if (lineAdded == completeOutput.GetLength(0))
+                {
+                    object[,] larger = new object[2 * lineAdded, completeOutput.GetLength(1)];
+                    Array.Copy(completeOutput, larger, completeOutput.Length);
+                    completeOutput = larger;
+                }
+
                 if (joinType == 0 || joinType == 1)
                 {
                     // Skips second-side keys smaller than the current driving key. This step
@@ -242,6 +251,7 @@ namespace XLLDistributions
 
                     if (i1 < keys1.Length && (equality || (joinType == 1 && haveBeenChanged)))
                     {
+                        if (equality && haveBeenChanged) start2 = i2;
                         for (int j = 0; j <= output1.GetUpperBound(1); ++j)
                         {
                             completeOutput[lineAdded, j] = output[i1][j];
@@ -266,9 +276,11 @@ namespace XLLDistributions
                     }
                     else
                     {
-                        // No match and no outer row: this driving row is dropped. Once the driving
-                        // side is exhausted, no further output is possible.
+                        // No further match and no outer row: this driving row is done. A next
+                        // driving row with the same key pairs again with the same run of matches.
+                        // Once the driving side is exhausted, no further output is possible.
                         i1++;
+                        if (!haveBeenChanged && i1 < keys1.Length && CompareObject(keys1[i1], keys1[i1 - 1]) == 0) i2 = start2;
                         haveBeenChanged = true;
 
                         if (i1 >= keys1.Length)
@@ -287,6 +299,7 @@ namespace XLLDistributions
 
                     if (i2 < keys2.Length && (equality || (joinType == 3 && haveBeenChanged)))
                     {
+                        if (equality && haveBeenChanged) start1 = i1;
                         for (int j = 0; j <= output2.GetUpperBound(1); ++j)
                         {
                             completeOutput[lineAdded, j] = output2Tab[i2][j];
@@ -306,6 +319,7 @@ namespace XLLDistributions
                     else
                     {
                         i2++;
+                        if (!haveBeenChanged && i2 < keys2.Length && CompareObject(keys2[i2], keys2[i2 - 1]) == 0) i1 = start1;
                         haveBeenChanged = true;
 
                         if (i2 >= keys2.Length)

@@ -220,6 +220,13 @@ namespace XLLDistributions.Tests
                 "A6 =MM_RIGHTINNERJOIN(A1:A3,B1:B3,C1:C3,D1:D3)", "A10 =MM_RIGHTOUTERJOIN(A1:A3,B1:B3,C1:C3,D1:D3)");
             Assert.Equal("{x,b;y,c}", Shows("A6:B7"));
             Assert.Equal("{x,b;y,c;z,}", Shows("A10:B12"));
+            // Every driving row pairs with every match of its key, duplicates on either side.
+            Run("F1 =MM_RIGHTINNERJOIN({\"x\";\"y\"},{\"b\";\"c\"},{\"x\";\"x\";\"y\"},{1;2;3})",
+                "F6 =MM_RIGHTOUTERJOIN({\"x\";\"y\"},{\"b\";\"c\"},{\"x\";\"x\";\"z\"},{1;2;3})",
+                "F10 =MM_RIGHTINNERJOIN({\"x\";\"x\"},{\"b\";\"c\"},{\"x\";\"x\";\"x\"},{1;2;3})");
+            Assert.Equal("{1,b;2,b;3,c}", Shows("F1:G3"));
+            Assert.Equal("{1,b;2,b;3,}", Shows("F6:G8"));
+            Assert.Equal("{1,b;1,c;2,b;2,c;3,b;3,c}", Shows("F10:G15"));
             Returns("Invalid key 1 range: should be one column or one row.", "=MM_RIGHTINNERJOIN({1,2;3,4},{1,2;3,4},{1},{1})");
         }
 
