@@ -511,7 +511,7 @@ namespace XLLDistributions
 
                 iter++;
 
-            } while (Math.Abs(valueGoalSeek) > double.Epsilon && iter < maxIter);
+            } while (Math.Abs(valueGoalSeek) > tolerance && iter < maxIter);
 
             return C;
         }

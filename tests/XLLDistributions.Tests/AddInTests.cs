@@ -342,7 +342,7 @@ namespace XLLDistributions.Tests
         [Fact]
         public void ProfitSharingRateByBisection()
         {
-            Assert.Equal(0.02, (double)Eval("=MM_PROFITSHARING_OPTI({0.01;0.03},{100;200},8,0.01)"), 9);
+            Assert.Equal(0.02, (double)Eval("=MM_PROFITSHARING_OPTI({0.01;0.03},{100;200},8,1e-9)"), 9);
             Returns("0", "=MM_PROFITSHARING_OPTI({0.01;0.03},{100;200},5,0.01)");
             Returns("#VALUE!", "=MM_PROFITSHARING_OPTI({0.01;0.03},{100},8,0.01)");
         }
